@@ -1,5 +1,6 @@
 using System.Windows;
 using Brimeto.Empower.Hub.Alerts;
+using UIFramework.WinDesk.Windows;
 
 namespace Brimeto.Empower.Hub
 {

@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using Brimeto.Empower.Hub.Alerts;
 using Brimeto.Empower.Hub.AppResources;
 using Brimeto.Empower.Hub.DataObjects;
-using Brimeto.Empower.Hub.UserControls;
+using UIFramework.WinDesk.Windows;
 
 namespace Brimeto.Empower.Hub
 {

@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Brimeto.Empower.Hub.AppResources;
 using Brimeto.Empower.Hub.DataObjects;
-using Brimeto.Empower.Hub.Hardware;
+using UIFramework.WinDesk.Windows;
 using Brimeto.Empower.Hub.Util;
 
 namespace Brimeto.Empower.Hub

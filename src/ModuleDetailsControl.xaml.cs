@@ -9,8 +9,6 @@ using UIFramework.WinDesk.Windows;
 using Brimeto.Empower.Hub.DataObjects;
 using Brimeto.Empower.Hub.SDK;
 using Brimeto.Empower.Hub.Util;
-using Brimeto.Empower.Hub.ViewModel;
-using Brimeto.Empower.Manager.WinDesk;
 using FirmwareStatus = Brimeto.Empower.Hub.Util.FirmwareUpdateState;
 
 namespace Brimeto.Empower.Hub
@@ -452,6 +450,8 @@ namespace Brimeto.Empower.Hub
         }
 
         public ObservableCollection<CustomDataObject> CustomDataCollection => _customDataCollection;
+
+        public bool IsScrollBarVisible => ScrollView.ComputedVerticalScrollBarVisibility == System.Windows.Visibility.Visible;
 
         private void RefreshContentProviderCustomData()
         {

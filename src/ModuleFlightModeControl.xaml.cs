@@ -1,4 +1,4 @@
-using Brimeto.EMPOWER.UI.Framework.GlobalIteration;
+using UIFramework.WinDesk.Windows;
 
 namespace Brimeto.Empower.Hub
 {

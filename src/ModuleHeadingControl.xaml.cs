@@ -3,9 +3,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Brimeto.EMPOWER.Manager.UI.Framework.Implementation;
-using Brimeto.EMPOWER.UI.Framework.Controls;
-using Brimeto.EMPOWER.UI.Framework.GlobalIteration;
+using UIFramework.WinDesk.Windows;
 
 namespace Brimeto.Empower.Hub
 {

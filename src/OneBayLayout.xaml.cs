@@ -1,6 +1,5 @@
 using System.Windows;
 using Brimeto.Empower.Hub.Alerts;
-using Brimeto.Empower.Common;
 
 namespace Brimeto.Empower.Hub
 {

@@ -1,13 +1,8 @@
 using Brimeto.Empower.Hub.Alerts;
-using Brimeto.EMPOWER.Hub.WinDesk;
-using Brimeto.Empower.Hub.ViewModels;
 
 
 using System.Windows.Controls;
 using System.Windows.Interop;
-using Brimeto.Empower.Hub.Models;
-using Brimeto.Empower.Hub.Utils;
-using Brimeto.Empower.Hub.TouchScreen;
 using System.Windows;
 
 namespace Brimeto.Empower.Hub.Views

@@ -1,18 +1,18 @@
-namespace Brimeto.SmartHub.Properties {
+namespace Brimeto.Empower.Hub.AppResources {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    public class Resources {
+    public class Strings {
         private static global::System.Resources.ResourceManager resourceMan;
         private static global::System.Globalization.CultureInfo resourceCulture;
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal Resources() {
+        internal Strings() {
         }
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
         public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Brimeto.SmartHub.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Brimeto.Empower.Hub.AppResources.Strings", typeof(Strings).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
@@ -45,6 +45,11 @@ namespace Brimeto.SmartHub.Properties {
         public static string ApplicationName {
             get {
                 return ResourceManager.GetString("ApplicationName", resourceCulture);
+            }
+        }
+        public static string AppName {
+            get {
+                return ResourceManager.GetString("AppName", resourceCulture);
             }
         }
         public static string ClearAllNotificationsButtonText {
@@ -100,6 +105,24 @@ namespace Brimeto.SmartHub.Properties {
         public static string DialogYesButtonText {
             get {
                 return ResourceManager.GetString("DialogYesButtonText", resourceCulture);
+            }
+        }
+        public static System.Drawing.Icon emp_icon_2color_blue_transparent {
+            get {
+                object obj = ResourceManager.GetObject("emp_icon_2color_blue_transparent", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        public static System.Drawing.Icon emp_icon_white_notification_transparent_3 {
+            get {
+                object obj = ResourceManager.GetObject("emp_icon_white_notification_transparent_3", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        public static System.Drawing.Icon emp_icon_white_transparent {
+            get {
+                object obj = ResourceManager.GetObject("emp_icon_white_transparent", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
             }
         }
         public static string FileBrowserButtonText {
@@ -187,6 +210,21 @@ namespace Brimeto.SmartHub.Properties {
                 return ResourceManager.GetString("HardwareDetectedPrompt", resourceCulture);
             }
         }
+        public static string MenuAboutPrompt {
+            get {
+                return ResourceManager.GetString("MenuAboutPrompt", resourceCulture);
+            }
+        }
+        public static string MenuClosePrompt {
+            get {
+                return ResourceManager.GetString("MenuClosePrompt", resourceCulture);
+            }
+        }
+        public static string MenuExit {
+            get {
+                return ResourceManager.GetString("MenuExit", resourceCulture);
+            }
+        }
         public static string MiniHubCloseButtonText {
             get {
                 return ResourceManager.GetString("MiniHubCloseButtonText", resourceCulture);
@@ -200,6 +238,11 @@ namespace Brimeto.SmartHub.Properties {
         public static string MissingApplicationDialogTitle {
             get {
                 return ResourceManager.GetString("MissingApplicationDialogTitle", resourceCulture);
+            }
+        }
+        public static string ModuleManagerErrorText {
+            get {
+                return ResourceManager.GetString("ModuleManagerErrorText", resourceCulture);
             }
         }
         public static string ModuleStateSystemDisabled {
@@ -280,6 +323,11 @@ namespace Brimeto.SmartHub.Properties {
         public static string SmartHubMinimizeBalloonTitle {
             get {
                 return ResourceManager.GetString("SmartHubMinimizeBalloonTitle", resourceCulture);
+            }
+        }
+        public static string UnableToCloseWhileFirmwareUpdating {
+            get {
+                return ResourceManager.GetString("UnableToCloseWhileFirmwareUpdating", resourceCulture);
             }
         }
         public static string UnknownModuleName {

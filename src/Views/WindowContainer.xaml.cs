@@ -600,6 +600,18 @@ namespace Brimeto.Empower.Hub
         {
             CurrentWindowDisplay.OnMaximize();
         }
+
+        /// <summary>
+        /// A menu button runs the action of the menu item it shows.
+        /// </summary>
+        private void OnMenuItemClick(object sender, RoutedEventArgs e)
+        {
+            var menuItem = ((FrameworkElement)sender).DataContext as IUtilityBarMenuItem;
+            if (menuItem != null && menuItem.OnSelected != null)
+            {
+                menuItem.OnSelected();
+            }
+        }
     }
 
 }
