@@ -57,9 +57,6 @@ namespace Brimeto.Empower.Hub
         /// </summary>
         public void Initialize()
         {
-            if (_coordinator != null)
-                throw new InvalidOperationException("ModuleModelBroker is already initialized");
-
             _log.Info("Initializing ModuleModelBroker");
             var coordinator = new ModuleClaimsCoordinator();
             coordinator.ModuleModelChanged += OnModuleModelChanged;

@@ -926,7 +926,7 @@ namespace Brimeto.Empower.Hub.Database
         /// </summary>
         /// <param name="query"></param>
         /// <returns></returns>
-        private string BuildSqlCommand(string query)
+        internal static string BuildSqlCommand(string query)
         {
             // Every command text passes through here, so each statement runs inside its own
             // BEGIN/END pair. A trailing semicolon is kept as is; otherwise one is added so that
@@ -947,7 +947,7 @@ namespace Brimeto.Empower.Hub.Database
         /// Output the text of a command about to be executed
         /// </summary>
         /// <param name="cmd"></param>
-        private void LogSqlCommand(SQLiteCommand cmd)
+        internal static void LogSqlCommand(SQLiteCommand cmd)
         {
             if (_log.IsDebugEnabled)
             {

@@ -65,14 +65,14 @@ namespace Brimeto.Empower.Hub.Database
         {
             string sql = _insertUserSql + _updateFriendlyNameSql;
 
-            using (SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(sql), _dbConnection))
+            using (SQLiteCommand cmd = new SQLiteCommand(SystemDatabaseManager.BuildSqlCommand(sql), _dbConnection))
             {
                 try
                 {
                     cmd.Parameters.AddWithValue("@vidPidKey", vid_pid_key);
                     cmd.Parameters.AddWithValue("@defaultFriendlyName", defaultFriendlyName ?? string.Empty);
                     cmd.Parameters.AddWithValue("@friendlyName", (object)newFriendlyName ?? DBNull.Value);
-                    LogSqlCommand(cmd);
+                    SystemDatabaseManager.LogSqlCommand(cmd);
 
                     // The count sums both statements; the UPDATE changes one row whenever the
                     // command succeeds.
@@ -115,7 +115,7 @@ namespace Brimeto.Empower.Hub.Database
 
             string sql = _insertUserSql + updateSql;
 
-            using (SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(sql), _dbConnection))
+            using (SQLiteCommand cmd = new SQLiteCommand(SystemDatabaseManager.BuildSqlCommand(sql), _dbConnection))
             {
                 try
                 {
@@ -125,7 +125,7 @@ namespace Brimeto.Empower.Hub.Database
                     cmd.Parameters.AddWithValue("@defaultFriendlyName", defaultFriendlyName ?? string.Empty);
                     cmd.Parameters.AddWithValue("@appName", (object)associatedApp?.AppName ?? DBNull.Value);
                     cmd.Parameters.AddWithValue("@appPath", (object)associatedApp?.AppPath ?? DBNull.Value);
-                    LogSqlCommand(cmd);
+                    SystemDatabaseManager.LogSqlCommand(cmd);
 
                     cmd.ExecuteNonQuery();
                 }
@@ -145,13 +145,13 @@ namespace Brimeto.Empower.Hub.Database
         /// <param name="details">details to fill</param>
         public void GetUserDataForModule(int vid_pid_key, string defaultFriendlyName, ProviderDetails details)
         {
-            using (SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_selectUserSql), _dbConnection))
+            using (SQLiteCommand cmd = new SQLiteCommand(SystemDatabaseManager.BuildSqlCommand(_selectUserSql), _dbConnection))
             {
                 try
                 {
                     cmd.Parameters.AddWithValue("@vidPidKey", vid_pid_key);
                     cmd.Parameters.AddWithValue("@defaultFriendlyName", defaultFriendlyName ?? string.Empty);
-                    LogSqlCommand(cmd);
+                    SystemDatabaseManager.LogSqlCommand(cmd);
 
                     using (SQLiteDataReader reader = cmd.ExecuteReader())
                     {
@@ -231,11 +231,11 @@ namespace Brimeto.Empower.Hub.Database
         /// <param name="connection"></param>
         private void CreateUserTable(SQLiteConnection connection)
         {
-            using (SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_userTableSql), connection))
+            using (SQLiteCommand cmd = new SQLiteCommand(SystemDatabaseManager.BuildSqlCommand(_userTableSql), connection))
             {
                 try
                 {
-                    LogSqlCommand(cmd);
+                    SystemDatabaseManager.LogSqlCommand(cmd);
 
                     cmd.ExecuteNonQuery();
                 }
@@ -246,37 +246,7 @@ namespace Brimeto.Empower.Hub.Database
             }
         }
 
-        /// <summary>
-        /// Wrap all sql commands in a BEGIN/END transacation
-        /// </summary>
-        /// <param name="query"></param>
-        /// <returns></returns>
-        private string BuildSqlCommand(string query)
-        {
-            var formattedQuery = query.Trim();
-            if (formattedQuery.EndsWith(";"))
-                return string.Format(@"BEGIN TRANSACTION; {0} END TRANSACTION;", formattedQuery);
-
-            return string.Format(@"BEGIN TRANSACTION; {0}; END TRANSACTION;", formattedQuery);
-        }
-
         #endregion Private Subroutines
-
-        #region Debug Log Output
-
-        /// <summary>
-        /// Output the text of a command about to be executed
-        /// </summary>
-        /// <param name="cmd"></param>
-        private void LogSqlCommand(SQLiteCommand cmd)
-        {
-            if (_log.IsDebugEnabled)
-            {
-                _log.DebugFormat("EXECUTING: {0}", cmd.CommandText);
-            }
-        }
-
-        #endregion Debug Log Output
 
         #region Dispose
 

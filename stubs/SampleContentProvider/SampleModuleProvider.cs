@@ -44,7 +44,9 @@ namespace SampleContentProvider
         public IEnumerable<CustomData> CustomDataCollection => new[]
         {
             new CustomData("Hardware revision", "A", CustomData.CustomDataType.String),
-            new CustomData("Interfaces", new List<string> { "USB", "Serial" }, CustomData.CustomDataType.StringList)
+            new CustomData("Interfaces", new List<string> { "USB", "Serial" }, CustomData.CustomDataType.StringList),
+            // The bay the hub gave the module in OnCreate; not shown before that.
+            new CustomData("Module bay", _moduleBay.ToString(), _moduleBay.HasValue ? CustomData.CustomDataType.String : CustomData.CustomDataType.None)
         };
 
         public IList<DefaultApplication> DefaultApplications { get; } = new List<DefaultApplication>
