@@ -5,8 +5,8 @@ namespace Brimeto.Empower.Hub.Util
 
 	/// <summary>
 	/// A manual-reset event known by name: every NamedEvent made with the same name opens the same
-	/// event, so setting one wakes whoever waits on another. On Windows the name is shared by all
-	/// processes of the session; under Mono named events are shared only inside one process.
+	/// event, so setting one wakes whoever waits on another. On Windows the name is shared across
+	/// processes; under Mono named events are shared only inside one process.
 	/// </summary>
 	internal sealed class NamedEvent : IDisposable
 	{
