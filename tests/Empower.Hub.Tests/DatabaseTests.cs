@@ -101,12 +101,7 @@ namespace Brimeto.Empower.Hub.Tests
 
         private static long Execute(string folder, string sql, string fileName = FileName)
         {
-            using (var connection = new SQLiteConnection(ConnectionString(folder, fileName)))
-            using (var command = new SQLiteCommand(sql, connection))
-            {
-                connection.Open();
-                return Convert.ToInt64(command.ExecuteScalar());
-            }
+            return HubFixture.Query(ConnectionString(folder, fileName), sql);
         }
 
         #endregion

@@ -116,7 +116,12 @@ namespace Brimeto.Empower.Hub.Tests
         public long QueryDatabase(string sql)
         {
             var folder = Environment.ExpandEnvironmentVariables(ConfigurationManager.AppSettings["databaseLocation"]);
-            using (var connection = new SQLiteConnection(string.Format(ConfigurationManager.AppSettings["databaseConnectionString"], folder)))
+            return Query(string.Format(ConfigurationManager.AppSettings["databaseConnectionString"], folder), sql);
+        }
+
+        public static long Query(string connectionString, string sql)
+        {
+            using (var connection = new SQLiteConnection(connectionString))
             using (var command = new SQLiteCommand(sql, connection))
             {
                 connection.Open();
