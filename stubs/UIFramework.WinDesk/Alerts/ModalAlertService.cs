@@ -47,14 +47,9 @@ namespace UIFramework.WinDesk.Alerts
             _log.InfoFormat("Showing alert: {0}", alert.Title);
 
             // The system box labels its own buttons; the OK button stands for the positive text.
-            if (_ownerHandle == IntPtr.Zero)
-            {
-                MessageBox.Show(alert.Message, alert.Title, ToMessageBoxButtons(alert.Buttons), MessageBoxIcon.Information);
-            }
-            else
-            {
-                MessageBox.Show(new WindowHandleOwner(_ownerHandle), alert.Message, alert.Title, ToMessageBoxButtons(alert.Buttons), MessageBoxIcon.Information);
-            }
+            // A null owner shows the box without one.
+            IWin32Window owner = _ownerHandle == IntPtr.Zero ? null : new WindowHandleOwner(_ownerHandle);
+            MessageBox.Show(owner, alert.Message, alert.Title, ToMessageBoxButtons(alert.Buttons), MessageBoxIcon.Information);
         }
 
         #endregion
