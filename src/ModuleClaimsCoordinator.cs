@@ -183,11 +183,12 @@ namespace Brimeto.Empower.Hub
         {
             switch (state)
             {
-                // Error and Flight count as removal, so a module in these states is released like
-                // an empty bay.
+                // Error, Flight and OffForShutdown count as removal, so a module in these states is
+                // released like an empty bay.
                 case ModuleState.Vacant:
                 case ModuleState.Error:
                 case ModuleState.Flight:
+                case ModuleState.OffForShutdown:
                     return true;
                 case ModuleState.Enabled:
                 case ModuleState.Disabled:

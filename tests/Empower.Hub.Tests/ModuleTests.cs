@@ -137,6 +137,7 @@ namespace Brimeto.Empower.Hub.Tests
         [Theory]
         [InlineData(BayState.Error, true)]
         [InlineData(BayState.Flight, true)]
+        [InlineData(BayState.OffForShutdown, true)]
         [InlineData(BayState.OffError, false)]
         public void Coordinator_ReleasesTheModelOnRemovalStatesOnly(BayState state, bool released)
         {
@@ -157,16 +158,6 @@ namespace Brimeto.Empower.Hub.Tests
                 Assert.Same(model, broker.GetModelForBay(1));
                 Assert.Equal(ModuleState.OffError, model.ModuleState);
             }
-        }
-
-        [Fact]
-        public void Coordinator_ThrowsOnOffForShutdown()
-        {
-            ModuleModelBroker.Instance.Initialize();
-            ModuleManagerService.InsertModule(1, 0x2222, 0x3333, "SN-32");
-
-            var e = Assert.Throws<Exception>(() => ModuleManagerService.SetState(1, BayState.OffForShutdown));
-            Assert.Equal("Unrecognised state", e.Message);
         }
 
         [Fact]
