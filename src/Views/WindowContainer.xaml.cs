@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -44,6 +45,7 @@ namespace Brimeto.Empower.Hub
         const long SC_CLOSE = 0xF060;
 
         private BayLayoutBase _moduleWindow;
+        private readonly System.Collections.Generic.HashSet<ModuleModel> _notifyingModels = new System.Collections.Generic.HashSet<ModuleModel>();
         #endregion
 
         #region properties
@@ -164,6 +166,7 @@ namespace Brimeto.Empower.Hub
 
             ((App)Application.Current).DeviceOrientationChanged += OnDeviceOrientationChanged;
             ((App)Application.Current).DeviceDisplaySettingsChanged += OnDeviceDisplaySettingsChanged;
+            ModuleModelBroker.Instance.ModuleModelChanged += OnModuleModelChanged;
             StateChanged += OnWindowStateChanged;
 
             // An empty property name tells WPF bindings that every property changed, so bindings
@@ -470,6 +473,36 @@ namespace Brimeto.Empower.Hub
                 }
                 UpdateWindowSize();
             }
+        }
+
+        /// <summary>
+        /// Posts each notification added to a bay's model as a tray balloon; clicking it opens the
+        /// bay's notification view. The broker raises the same model again on a later claim, so
+        /// each model is listened to once.
+        /// </summary>
+        private void OnModuleModelChanged(int bay, ModuleModel model)
+        {
+            lock (_notifyingModels)
+            {
+                if (model == null || !_notifyingModels.Add(model))
+                {
+                    return;
+                }
+            }
+
+            model.Notifications.CollectionChanged += (sender, e) =>
+            {
+                if (e.Action != NotifyCollectionChangedAction.Add)
+                {
+                    return;
+                }
+                // Posted asynchronously: the model adds notifications under a lock on the collection.
+                foreach (string text in e.NewItems)
+                {
+                    Dispatcher.BeginInvoke(new Action(() => SystemTrayIcon?.PostSystemNotification(Strings.NotificationTitleInfo, text, null,
+                        () => AppHelpers.RunOnUIThread(() => ((App)Application.Current).SystemNotificationCallback(bay)))));
+                }
+            };
         }
 
         private void UpdateWindowSize()

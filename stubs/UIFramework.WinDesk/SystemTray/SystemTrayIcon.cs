@@ -21,6 +21,7 @@ namespace UIFramework.WinDesk.SystemTray
         private readonly NotifyIcon _notifyIcon;
         private readonly Icon _icon;
         private readonly Icon _notificationIcon;
+        private Action _balloonClicked;
 
         #endregion
 
@@ -51,7 +52,7 @@ namespace UIFramework.WinDesk.SystemTray
                 Visible = visible
             };
             _notifyIcon.MouseClick += OnMouseClick;
-            _notifyIcon.BalloonTipClicked += OnBalloonTipEnded;
+            _notifyIcon.BalloonTipClicked += OnBalloonTipClicked;
             _notifyIcon.BalloonTipClosed += OnBalloonTipEnded;
         }
 
@@ -71,11 +72,13 @@ namespace UIFramework.WinDesk.SystemTray
         /// <summary>
         /// Shows a balloon notification at the icon; the icon turns to the notification icon until
         /// the balloon is clicked or closed. The system draws the balloon with the tray icon, so
-        /// the image at iconPath is not shown.
+        /// the image at iconPath is not shown. clicked, when given, runs when this balloon is clicked.
         /// </summary>
-        public void PostSystemNotification(string title, string text, string iconPath)
+        public void PostSystemNotification(string title, string text, string iconPath, Action clicked = null)
         {
             _log.InfoFormat("System notification: {0}", title);
+
+            _balloonClicked = clicked;
 
             if (_notificationIcon != null)
             {
@@ -90,7 +93,7 @@ namespace UIFramework.WinDesk.SystemTray
         public void Shutdown()
         {
             _notifyIcon.MouseClick -= OnMouseClick;
-            _notifyIcon.BalloonTipClicked -= OnBalloonTipEnded;
+            _notifyIcon.BalloonTipClicked -= OnBalloonTipClicked;
             _notifyIcon.BalloonTipClosed -= OnBalloonTipEnded;
 
             ContextMenu menu = _notifyIcon.ContextMenu;
@@ -115,6 +118,12 @@ namespace UIFramework.WinDesk.SystemTray
         private void OnBalloonTipEnded(object sender, EventArgs e)
         {
             _notifyIcon.Icon = _icon;
+        }
+
+        private void OnBalloonTipClicked(object sender, EventArgs e)
+        {
+            OnBalloonTipEnded(sender, e);
+            _balloonClicked?.Invoke();
         }
 
         #endregion
