@@ -1,10 +1,13 @@
 // Stands in for the Module Manager: the hub's service that watches the module bays and reports the
 // module hardware in each of them. This build has no such service, so this one holds the number of
-// bays the appSetting "moduleManagerBays" gives (absent or 0: the service is unavailable) and
-// reports only what a test or example puts into the bays through InsertModule, SetState and
-// RemoveModule. Every bay starts empty (Vacant); removing the modules brings it back to that.
+// bays the appSetting "moduleManagerBays" gives (absent or 0: the service is unavailable), starts
+// with the modules the appSetting "moduleManagerModules" gives ("bay,vid,pid,uid" entries separated
+// by ';', bay zero-based, VID and PID in hex; a malformed entry or a bay out of range is skipped),
+// and then reports what a test or example puts into the bays through InsertModule, SetState and
+// RemoveModule. Every other bay starts empty (Vacant); removing the modules brings it back to that.
 using System;
 using System.Configuration;
+using System.Globalization;
 
 namespace ModuleManager
 {
@@ -65,6 +68,19 @@ namespace ModuleManager
             for (int bay = 0; bay < _bays.Length; bay++)
             {
                 _bays[bay] = new BayHardware(bay, 0, 0, null, BayState.Vacant);
+            }
+
+            var modules = ConfigurationManager.AppSettings["moduleManagerModules"] ?? string.Empty;
+            foreach (var module in modules.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var parts = module.Split(',');
+                int bay, vid, pid;
+                if (parts.Length == 4 && int.TryParse(parts[0].Trim(), out bay) && bay >= 0 && bay < _bays.Length &&
+                    int.TryParse(parts[1].Trim(), NumberStyles.HexNumber, null, out vid) &&
+                    int.TryParse(parts[2].Trim(), NumberStyles.HexNumber, null, out pid))
+                {
+                    _bays[bay] = new BayHardware(bay, vid, pid, parts[3].Trim(), BayState.Enabled);
+                }
             }
         }
 
