@@ -170,6 +170,7 @@ namespace Brimeto.Empower.Hub.Database
                 catch (Exception e)
                 {
                     _log.Error(e.Message, e);
+                    RollbackFailedCommand(_dbConnection);
                 }
             }
         }
@@ -274,18 +275,15 @@ namespace Brimeto.Empower.Hub.Database
         {
             _log.InfoFormat("Getting list of ContentProviders in package: {0}", zipFileName);
 
-            // The package key is string.GetHashCode of the path or name. This must match the value
-            // CreatePackageRecord and UpdateContentProvider store in hash_package_name. On .NET
-            // Framework the hash depends on the runtime and its settings, so a stored hash only
-            // matches if it was computed under the same conditions.
-            int hashed_package_name = zipFileName.GetHashCode();
-
+            // The package is found by the name CreatePackageRecord and UpdateContentProvider store,
+            // not by its hash, which depends on the runtime that computed it.
             var ret = new List<string>();
 
-            string sql = string.Format(@"SELECT content_provider_class_name FROM content_provider cp INNER JOIN package p ON cp.Id = p.content_provider_id WHERE p.hash_package_name = {0}", hashed_package_name);
+            string sql = @"SELECT content_provider_class_name FROM content_provider cp INNER JOIN package p ON cp.Id = p.content_provider_id WHERE p.content_provider_installer_package_name = @packageName";
 
             using (SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(sql), _dbConnection))
             {
+                cmd.Parameters.AddWithValue("@packageName", zipFileName);
                 LogSqlCommand(cmd);
 
                 using (SQLiteDataReader reader = cmd.ExecuteReader())
@@ -314,23 +312,21 @@ namespace Brimeto.Empower.Hub.Database
         public void UninstallContentProvider(string path)
         {
             _log.InfoFormat("Uninstalling Content Provider: {0}", path);
-            // The hash must be computed the same way as in CreatePackageRecord, or no package row
-            // is found and nothing is deleted.
-            int hashed_package_name = path.GetHashCode();
-
+            // The package is found by the name CreatePackageRecord stores, or no package row is
+            // found and nothing is deleted.
             long contentProviderKey = -1;
             long vidPidKey = -1;
 
-            string sql = string.Format(@"SELECT content_provider_id FROM package WHERE hash_package_name = {0};"
-                                    , hashed_package_name);
+            string sql = @"SELECT content_provider_id FROM package WHERE content_provider_installer_package_name = @packageName;";
 
             using (SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(sql), _dbConnection))
             {
+                cmd.Parameters.AddWithValue("@packageName", path);
                 LogSqlCommand(cmd);
 
                 using (SQLiteDataReader reader = cmd.ExecuteReader())
                 {
-                    // If several packages share the hash, the last row read wins.
+                    // If several packages share the name, the last row read wins.
                     while (reader.Read())
                     {
                         try
@@ -613,6 +609,7 @@ namespace Brimeto.Empower.Hub.Database
             catch (Exception e)
             {
                 _log.Error(e.Message, e);
+                RollbackFailedCommand(_dbConnection);
             }
 
             return Id;
@@ -648,6 +645,7 @@ namespace Brimeto.Empower.Hub.Database
             catch (Exception e)
             {
                 _log.Error(e.Message, e);
+                RollbackFailedCommand(_dbConnection);
             }
 
             return Id;
@@ -707,7 +705,7 @@ namespace Brimeto.Empower.Hub.Database
             string sqlModuleProduct = string.Format(@"UPDATE module_product SET  default_friendly_name = @defaultFriendlyName WHERE vid_pid_key = {0};"
                                             , details.vid_pid_key);
 
-            string sqlContentProvider = string.Format(@"UPDATE content_provider SET content_provider_apk_name = @apkName WHERE Id = (SELECT content_provider_id FROM module_product where vid_pid_key = {0});"
+            string sqlContentProvider = string.Format(@"UPDATE content_provider SET content_provider_apk_name = @apkName, content_provider_class_name = @providerClassName, content_provider_assembly_path = @assemblyPath WHERE Id = (SELECT content_provider_id FROM module_product where vid_pid_key = {0});"
                                                 , details.vid_pid_key);
 
             // The three statements are joined into one command text that shares one parameter set.
@@ -723,6 +721,8 @@ namespace Brimeto.Empower.Hub.Database
                     cmd.Parameters.AddWithValue("@installerPackageName", details.InstallerPackageName);
                     cmd.Parameters.AddWithValue("@defaultFriendlyName", details.DefaultFriendlyName ?? string.Empty);
                     cmd.Parameters.AddWithValue("@apkName", details.ApkName ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@providerClassName", details.ContentProviderClassName ?? string.Empty);
+                    cmd.Parameters.AddWithValue("@assemblyPath", details.AssemblyPath ?? string.Empty);
                     LogSqlCommand(cmd);
 
                     // ExecuteNonQuery sums the changes of all the statements, so one updated row
@@ -732,6 +732,7 @@ namespace Brimeto.Empower.Hub.Database
                 catch (Exception e)
                 {
                     _log.Error(e.Message, e);
+                    RollbackFailedCommand(_dbConnection);
                 }
 
                 return false;
@@ -746,8 +747,8 @@ namespace Brimeto.Empower.Hub.Database
         private bool CreateContentProvider(ProviderDetails details)
         {
             // These steps run in order: vid_pid_key, then content_provider, then package, then
-            // module_product. Both link rows need the new ids. An early failure returns false, but
-            // rows inserted before it remain.
+            // module_product. Both link rows need the new ids. A failure after the vid_pid_key row
+            // removes the rows inserted before it, so a later install creates them anew.
             long vidPidKey = CreateVidPidKey(details.Vid, details.Pid);
 
             if (vidPidKey == -1)
@@ -755,22 +756,51 @@ namespace Brimeto.Empower.Hub.Database
                 return false;
             }
 
-            long contentProviderId = GetOrCreateContentProvider(details.ApkName, details.ContentProviderClassName, details.AssemblyPath);
-
-            if (contentProviderId == -1)
+            long contentProviderId = -1;
+            try
             {
-                return false;
+                contentProviderId = GetOrCreateContentProvider(details.ApkName, details.ContentProviderClassName, details.AssemblyPath);
+
+                if (contentProviderId == -1)
+                {
+                    DeleteContentProviderRecords(vidPidKey, contentProviderId);
+                    return false;
+                }
+
+                // Neither of these two inserts reports failure; they throw, or insert nothing.
+                CreatePackageRecord(contentProviderId, details.InstallerPackageName);
+
+                CreateModuleProductRecord(vidPidKey, contentProviderId, details.DefaultFriendlyName);
             }
-
-            // Neither of these two inserts reports failure, so the method returns true even if
-            // they throw or insert nothing.
-            CreatePackageRecord(contentProviderId, details.InstallerPackageName);
-
-            CreateModuleProductRecord(vidPidKey, contentProviderId, details.DefaultFriendlyName);
+            catch
+            {
+                RollbackFailedCommand(_dbConnection);
+                DeleteContentProviderRecords(vidPidKey, contentProviderId);
+                throw;
+            }
 
             details.vid_pid_key = (int)vidPidKey;
 
             return true;
+        }
+
+        /// <summary>
+        /// Delete the rows a failed CreateContentProvider inserted
+        /// </summary>
+        /// <param name="vidPidKey">row id of the vid pid key</param>
+        /// <param name="contentProviderId">row id of the content provider, or -1</param>
+        private void DeleteContentProviderRecords(long vidPidKey, long contentProviderId)
+        {
+            string sql = @"DELETE FROM module_product WHERE vid_pid_key = @vidPidKey; DELETE FROM package WHERE content_provider_id = @contentProviderId; DELETE FROM content_provider WHERE Id = @contentProviderId; DELETE FROM vid_pid_key WHERE Id = @vidPidKey;";
+
+            using (SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(sql), _dbConnection))
+            {
+                cmd.Parameters.AddWithValue("@vidPidKey", vidPidKey);
+                cmd.Parameters.AddWithValue("@contentProviderId", contentProviderId);
+                LogSqlCommand(cmd);
+
+                cmd.ExecuteNonQuery();
+            }
         }
 
         /// <summary>
@@ -803,27 +833,33 @@ namespace Brimeto.Empower.Hub.Database
         /// <param name="connection"></param>
         private void CreateDatabaseVersionTable(SQLiteConnection connection)
         {
-            SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_databaseVersionTableSql), connection);
-            try
+            using (SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_databaseVersionTableSql), connection))
             {
-                LogSqlCommand(cmd);
+                try
+                {
+                    LogSqlCommand(cmd);
 
-                cmd.ExecuteNonQuery();
+                    cmd.ExecuteNonQuery();
+                }
+                catch (Exception e)
+                {
+                    _log.Error(e.Message, e);
+                    RollbackFailedCommand(connection);
+                }
             }
-            catch (Exception e)
+            using (SQLiteCommand initCmd = new SQLiteCommand(BuildSqlCommand(_initialVersionSql), connection))
             {
-                _log.Error(e.Message, e);
-            }
-            SQLiteCommand initCmd = new SQLiteCommand(BuildSqlCommand(_initialVersionSql), connection);
-            try
-            {
-                LogSqlCommand(initCmd);
+                try
+                {
+                    LogSqlCommand(initCmd);
 
-                initCmd.ExecuteNonQuery();
-            }
-            catch (Exception e)
-            {
-                _log.Error(e.Message, e);
+                    initCmd.ExecuteNonQuery();
+                }
+                catch (Exception e)
+                {
+                    _log.Error(e.Message, e);
+                    RollbackFailedCommand(connection);
+                }
             }
         }
 
@@ -833,16 +869,19 @@ namespace Brimeto.Empower.Hub.Database
         /// <param name="connection"></param>
         private void CreateVidPidKeyTable(SQLiteConnection connection)
         {
-            SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_vidPidKeyTableSql), connection);
-            try
+            using (SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_vidPidKeyTableSql), connection))
             {
-                LogSqlCommand(cmd);
+                try
+                {
+                    LogSqlCommand(cmd);
 
-                cmd.ExecuteNonQuery();
-            }
-            catch (Exception e)
-            {
-                _log.Error(e.Message, e);
+                    cmd.ExecuteNonQuery();
+                }
+                catch (Exception e)
+                {
+                    _log.Error(e.Message, e);
+                    RollbackFailedCommand(connection);
+                }
             }
 
         }
@@ -853,16 +892,19 @@ namespace Brimeto.Empower.Hub.Database
         /// <param name="connection"></param>
         private void CreateModuleTable(SQLiteConnection connection)
         {
-            SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_moduleTableSql), connection);
-            try
+            using (SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_moduleTableSql), connection))
             {
-                LogSqlCommand(cmd);
+                try
+                {
+                    LogSqlCommand(cmd);
 
-                cmd.ExecuteNonQuery();
-            }
-            catch (Exception e)
-            {
-                _log.Error(e.Message, e);
+                    cmd.ExecuteNonQuery();
+                }
+                catch (Exception e)
+                {
+                    _log.Error(e.Message, e);
+                    RollbackFailedCommand(connection);
+                }
             }
         }
 
@@ -872,16 +914,19 @@ namespace Brimeto.Empower.Hub.Database
         /// <param name="connection"></param>
         private void CreateContentProviderTable(SQLiteConnection connection)
         {
-            SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_contentProviderTableSql), connection);
-            try
+            using (SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_contentProviderTableSql), connection))
             {
-                LogSqlCommand(cmd);
+                try
+                {
+                    LogSqlCommand(cmd);
 
-                cmd.ExecuteNonQuery();
-            }
-            catch (Exception e)
-            {
-                _log.Error(e.Message, e);
+                    cmd.ExecuteNonQuery();
+                }
+                catch (Exception e)
+                {
+                    _log.Error(e.Message, e);
+                    RollbackFailedCommand(connection);
+                }
             }
         }
 
@@ -891,16 +936,19 @@ namespace Brimeto.Empower.Hub.Database
         /// <param name="connection"></param>
         private void CreateModuleProductTable(SQLiteConnection connection)
         {
-            SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_moduleProductTableSql), connection);
-            try
+            using (SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_moduleProductTableSql), connection))
             {
-                LogSqlCommand(cmd);
+                try
+                {
+                    LogSqlCommand(cmd);
 
-                cmd.ExecuteNonQuery();
-            }
-            catch (Exception e)
-            {
-                _log.Error(e.Message, e);
+                    cmd.ExecuteNonQuery();
+                }
+                catch (Exception e)
+                {
+                    _log.Error(e.Message, e);
+                    RollbackFailedCommand(connection);
+                }
             }
         }
 
@@ -910,14 +958,17 @@ namespace Brimeto.Empower.Hub.Database
         /// <param name="connection"></param>
         private void CreatePackageTable(SQLiteConnection connection)
         {
-            SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_packageTableSql), connection);
-            try
+            using (SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_packageTableSql), connection))
             {
-                cmd.ExecuteNonQuery();
-            }
-            catch (Exception e)
-            {
-                _log.Error(e.Message, e);
+                try
+                {
+                    cmd.ExecuteNonQuery();
+                }
+                catch (Exception e)
+                {
+                    _log.Error(e.Message, e);
+                    RollbackFailedCommand(connection);
+                }
             }
         }
 
@@ -931,12 +982,29 @@ namespace Brimeto.Empower.Hub.Database
             // Every command text passes through here, so each statement runs inside its own
             // BEGIN/END pair. A trailing semicolon is kept as is; otherwise one is added so that
             // END TRANSACTION starts a new statement. For example, "SELECT 1" becomes "BEGIN
-            // TRANSACTION; SELECT 1; END TRANSACTION;".
+            // TRANSACTION; SELECT 1; END TRANSACTION;". A command that fails before its END is
+            // rolled back by RollbackFailedCommand.
             var formattedQuery = query.Trim();
             if (formattedQuery.EndsWith(";"))
                 return string.Format(@"BEGIN TRANSACTION; {0} END TRANSACTION;", formattedQuery);
 
             return string.Format(@"BEGIN TRANSACTION; {0}; END TRANSACTION;", formattedQuery);
+        }
+
+        /// <summary>
+        /// Roll back the transaction a failed command leaves open: its END TRANSACTION never ran,
+        /// and every later BEGIN TRANSACTION on the connection would fail
+        /// </summary>
+        /// <param name="connection"></param>
+        internal static void RollbackFailedCommand(SQLiteConnection connection)
+        {
+            if (connection != null && !connection.AutoCommit)
+            {
+                using (SQLiteCommand cmd = new SQLiteCommand(@"ROLLBACK TRANSACTION;", connection))
+                {
+                    cmd.ExecuteNonQuery();
+                }
+            }
         }
 
         #endregion Private Subroutines
@@ -964,16 +1032,19 @@ namespace Brimeto.Empower.Hub.Database
         /// <param name="connection"></param>
         private void TurnOnForeignKeys(SQLiteConnection connection)
         {
-            SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_foreignKeysOn), connection);
-            try
+            // SQLite ignores this pragma inside a transaction, so it is not wrapped.
+            using (SQLiteCommand cmd = new SQLiteCommand(_foreignKeysOn, connection))
             {
-                LogSqlCommand(cmd);
+                try
+                {
+                    LogSqlCommand(cmd);
 
-                cmd.ExecuteNonQuery();
-            }
-            catch (Exception e)
-            {
-                _log.Error(e.Message, e);
+                    cmd.ExecuteNonQuery();
+                }
+                catch (Exception e)
+                {
+                    _log.Error(e.Message, e);
+                }
             }
         }
 
@@ -983,16 +1054,18 @@ namespace Brimeto.Empower.Hub.Database
         /// <param name="connection"></param>
         private void TurnOffForeignKeys(SQLiteConnection connection)
         {
-            SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(_foreignKeysOff), connection);
-            try
+            using (SQLiteCommand cmd = new SQLiteCommand(_foreignKeysOff, connection))
             {
-                LogSqlCommand(cmd);
+                try
+                {
+                    LogSqlCommand(cmd);
 
-                cmd.ExecuteNonQuery();
-            }
-            catch (Exception e)
-            {
-                _log.Error(e.Message, e);
+                    cmd.ExecuteNonQuery();
+                }
+                catch (Exception e)
+                {
+                    _log.Error(e.Message, e);
+                }
             }
         }
 

@@ -81,6 +81,7 @@ namespace Brimeto.Empower.Hub.Database
                 catch (Exception e)
                 {
                     _log.Error(e.Message, e);
+                    SystemDatabaseManager.RollbackFailedCommand(_dbConnection);
                 }
 
                 return false;
@@ -132,6 +133,7 @@ namespace Brimeto.Empower.Hub.Database
                 catch (Exception e)
                 {
                     _log.Error(e.Message, e);
+                    SystemDatabaseManager.RollbackFailedCommand(_dbConnection);
                 }
             }
         }
@@ -187,6 +189,7 @@ namespace Brimeto.Empower.Hub.Database
                 catch (Exception e)
                 {
                     _log.Error(e.Message, e);
+                    SystemDatabaseManager.RollbackFailedCommand(_dbConnection);
                 }
             }
         }
@@ -242,6 +245,7 @@ namespace Brimeto.Empower.Hub.Database
                 catch (Exception e)
                 {
                     _log.Error(e.Message, e);
+                    SystemDatabaseManager.RollbackFailedCommand(connection);
                 }
             }
         }

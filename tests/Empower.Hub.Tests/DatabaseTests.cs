@@ -83,6 +83,30 @@ namespace Brimeto.Empower.Hub.Tests
 
                 system.InstallContentProvider(Details("a", 1));
                 Assert.Equal("AProvider", system.GetContentProviderDetails(1, 1, null).ContentProviderClassName);
+
+                // Another package for the same vid/pid takes the provider over.
+                system.InstallContentProvider(Details("c", 1));
+                var c = system.GetContentProviderDetails(1, 1, null);
+                Assert.Equal("CProvider", c.ContentProviderClassName);
+                Assert.Equal("/packages/c/c.dll", c.AssemblyPath);
+            }
+        }
+
+        [Fact]
+        public void ModuleForAVidPidNotInstalled_IsRefused_AndLaterCommandsStillRun()
+        {
+            var folder = Fixture.NewFolder();
+            using (var connection = new SQLiteConnection(ConnectionString(folder, FileName)))
+            {
+                connection.Open();
+                var system = new SystemDatabaseManager();
+                system.Start(connection);
+
+                system.SaveModule(new ModuleEntry { VID = 1, PID = 1, UID = "A-1" }, 7);
+                system.InstallContentProvider(Details("a", 1));
+
+                Assert.Equal(0, Execute(folder, "SELECT COUNT(*) FROM module;"));
+                Assert.Equal("a", system.GetContentProviderDetails(1, 1, null).DefaultFriendlyName);
             }
         }
 
