@@ -100,8 +100,9 @@ namespace Brimeto.Empower.Hub
                 foreach (Type type in typesInAssembly)
                 {
                     // Matches by interface name only, so an interface with the same simple name
-                    // from another assembly also counts.
-                    if (null != type.GetInterface(typeof(IEmpowerContentProvider).Name))
+                    // from another assembly also counts. Abstract classes and interfaces can't be
+                    // created, so they are passed over.
+                    if (!type.IsAbstract && null != type.GetInterface(typeof(IEmpowerContentProvider).Name))
                         contentProvidersInAssembly.Add(CreateInstance(contentProvidersAssemblyLoaded, type.FullName));
                 }
 

@@ -31,6 +31,7 @@ namespace Brimeto.Empower.Hub
 
         private FileSystemWatcher _watcher;
         private Timer _updateTimer;
+        private readonly object _updateTimerLock = new object();
 
         #endregion
 
@@ -245,13 +246,8 @@ namespace Brimeto.Empower.Hub
                     // Only the last part of the type name is stored, for example
                     // "Acme.Foo.BarProvider" becomes "BarProvider".
                     var cpType = cp.GetType().ToString().Split('.').Last();
-                    var cpPath = string.Empty;
-                    // When counts match, provider i is assumed to come from assembly i; otherwise
-                    // every provider is recorded against the first assembly.
-                    if (contentProvider.Count == contentAssembly.Count)
-                        cpPath = contentAssembly[contentProvider.IndexOf(cp)].Location;
-                    else
-                        cpPath = contentAssembly[0].Location;
+                    // Each provider is recorded against the assembly that defines it.
+                    var cpPath = cp.GetType().Assembly.Location;
 
                     var providerDetails = new ProviderDetails(cpFileName, fullPath, null, null, null, cp.ProductName, (int)cp.ModuleVendorID, (int)cp.ModuleProductID, cp.ModuleSerialNumber, cpType, cpPath, "");
 
@@ -304,9 +300,9 @@ namespace Brimeto.Empower.Hub
             {
                 if (!Directory.Exists(installationFolder))
                 {
-                    // Polls every 50 ms with no limit; a file that stays locked or is deleted
-                    // keeps this loop running.
-                    while (IsFileLocked(new FileInfo(fullPath)))
+                    // Polls every 50 ms with no limit while the file is locked; a deleted file ends
+                    // the loop, and the extraction below fails and is logged.
+                    while (File.Exists(fullPath) && IsFileLocked(new FileInfo(fullPath)))
                         Thread.Sleep(50);
 
                     // Extraction is skipped when the folder already exists, so a changed package
@@ -349,14 +345,19 @@ namespace Brimeto.Empower.Hub
 
         private void OnChanged(object sender, FileSystemEventArgs e)
         {
-            if (_updateTimer != null)
+            // Watcher events and timer callbacks run on pool threads, so the timer field is
+            // only touched under its lock.
+            lock (_updateTimerLock)
             {
-                _updateTimer.Dispose();
-                _updateTimer = null;
+                if (_updateTimer != null)
+                {
+                    _updateTimer.Dispose();
+                    _updateTimer = null;
+                }
+                // Each change restarts a 1 second one-shot timer, so a burst of writes produces one
+                // update.
+                _updateTimer = new Timer(w => OnUpdated(sender, e), null, 1000, System.Threading.Timeout.Infinite);
             }
-            // Each change restarts a 1 second one-shot timer, so a burst of writes produces one
-            // update.
-            _updateTimer = new Timer(w => OnUpdated(sender, e), null, 1000, System.Threading.Timeout.Infinite);
         }
 
         private void OnRenamed(object sender, RenamedEventArgs e)
@@ -375,8 +376,12 @@ namespace Brimeto.Empower.Hub
 
         private void OnUpdated(object sender, FileSystemEventArgs e)
         {
-            _updateTimer.Dispose();
-            _updateTimer = null;
+            lock (_updateTimerLock)
+            {
+                // A callback queued before OnChanged disposed its timer may find the field null.
+                _updateTimer?.Dispose();
+                _updateTimer = null;
+            }
             _log.Debug("[Content Provider] [UPDATED]: " + e.Name);
         }
         #endregion

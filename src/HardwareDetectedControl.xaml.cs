@@ -67,6 +67,13 @@ namespace Brimeto.Empower.Hub
                     String[] filenameElements = filePath.Split('\\');
                     String newFilePath = String.Format("{0}\\{1}", ContentProviderManager.ContentProvidersFolder, filenameElements[filenameElements.Length - 1]);
 
+                    // A package picked from the content providers folder is already in place;
+                    // deleting the target would delete the package itself.
+                    if (String.Equals(Path.GetFullPath(filePath), Path.GetFullPath(newFilePath), StringComparison.OrdinalIgnoreCase))
+                    {
+                        continue;
+                    }
+
                     if (File.Exists(newFilePath))
                     {
                         try

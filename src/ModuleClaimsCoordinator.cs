@@ -79,6 +79,12 @@ namespace Brimeto.Empower.Hub
                 var model = ModuleModelBroker.Instance.GetModelForBay(bay);
                 if (null != model)
                 {
+                    if (null != model.ContentProvider)
+                    {
+                        // The old provider is shut down before the new one is created on the same bay.
+                        model.ContentProvider.OnDestroy();
+                        model.ContentProvider.Dispose();
+                    }
                     model.ContentProvider = contentProvider;
                     model.Details = providerDetails;
                 }
@@ -90,8 +96,6 @@ namespace Brimeto.Empower.Hub
                 // Saves model.Details, which for an existing model is the details just assigned.
                 DatabaseManager.Instance().InstallContentProvider(model.Details);
                 DatabaseManager.Instance().SaveModule(hardware, providerDetails.vid_pid_key);
-                // An existing model gets the new provider without OnDestroy on the old one, unlike
-                // TryClaimContentProvider.
                 model.ContentProvider.OnCreate((uint)bay);
 
                 if (ModuleModelChanged != null)
@@ -183,10 +187,11 @@ namespace Brimeto.Empower.Hub
         {
             switch (state)
             {
-                // Error, Flight and OffForShutdown count as removal, so a module in these states is
-                // released like an empty bay.
+                // Error, OffError, Flight and OffForShutdown count as removal, so a module in these
+                // states is released like an empty bay.
                 case ModuleState.Vacant:
                 case ModuleState.Error:
+                case ModuleState.OffError:
                 case ModuleState.Flight:
                 case ModuleState.OffForShutdown:
                     return true;
@@ -195,7 +200,6 @@ namespace Brimeto.Empower.Hub
                 case ModuleState.DisabledByUser:
                 case ModuleState.Busy:
                 case ModuleState.Idle:
-                case ModuleState.OffError:
                     return false;
                 default:
                     throw new Exception("Unrecognised state");

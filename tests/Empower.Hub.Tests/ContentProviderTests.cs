@@ -1,11 +1,14 @@
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Brimeto.Empower.Hub.Database;
+using Brimeto.Empower.Hub.DataObjects;
 using Brimeto.Empower.Hub.SDK;
 using ModuleManager;
+using SampleContentProvider;
 using Xunit;
 
 namespace Brimeto.Empower.Hub.Tests
@@ -82,6 +85,62 @@ namespace Brimeto.Empower.Hub.Tests
             Assert.Null(DatabaseManager.Instance().GetContentProviderDetails(HubFixture.SampleVid, HubFixture.SamplePid, null));
         }
 
+        [Fact]
+        public void SecondPackageForAClaimedModule_ReplacesItsProvider_AndDestroysTheOldOne()
+        {
+            var broker = ModuleModelBroker.Instance;
+            var model = Fixture.StartWithSampleModule(0, "SN-11");
+            var first = model.ContentProvider;
+            var claimed = new ManualResetEventSlim();
+            Action<int, ModuleModel> onModelChanged = (bay, changed) =>
+            {
+                if (changed != null && changed.ContentProvider != first)
+                    claimed.Set();
+            };
+            broker.ModuleModelChanged += onModelChanged;
+            var second = Path.Combine(ContentProviderManager.ContentProvidersFolder, "sample-2.scp");
+            try
+            {
+                File.Copy(Fixture.PackagePath, Path.Combine(Fixture.Root, "sample-2.scp"));
+                File.Move(Path.Combine(Fixture.Root, "sample-2.scp"), second);
+
+                Assert.True(claimed.Wait(HubFixture.Timeout), "The second package did not claim the module");
+                Assert.Contains(first.CustomDataCollection, data => data.Prompt == "Module bay" && data.DataType == CustomData.CustomDataType.None);
+            }
+            finally
+            {
+                broker.ModuleModelChanged -= onModelChanged;
+                File.Delete(second);
+                HubFixture.WaitUntil(() => Fixture.QueryDatabase("SELECT COUNT(*) FROM vid_pid_key") == 0, "The second package was not uninstalled");
+            }
+        }
+
+        [Fact]
+        public void PackageWithTwoProviderAssemblies_RecordsEachProviderWithItsOwnAssembly()
+        {
+            // All three providers serve the sample's VID/PID, so the last one installed is kept.
+            Fixture.PutSamplePackage(Path.GetFileName(typeof(PluginProviderBase).Assembly.Location));
+            ModuleModelBroker.Instance.Initialize();
+
+            ProviderDetails details;
+            var provider = new ContentProviderManager().GetContentProvider(HubFixture.SampleVid, HubFixture.SamplePid, null, out details);
+
+            Assert.NotNull(provider);
+            Assert.Equal(details.ContentProviderClassName, provider.GetType().Name);
+        }
+
+        [Fact]
+        public void LoadAll_PassesOverAbstractProviders()
+        {
+            var folder = Fixture.NewFolder();
+            File.Copy(typeof(PluginProviderBase).Assembly.Location, Path.Combine(folder, "Plugin.dll"));
+
+            ReadOnlyCollection<Assembly> assemblies;
+            ReadOnlyCollection<IEmpowerContentProvider> providers;
+            Assert.True(ContentProviderLoader.LoadAll(folder, out assemblies, out providers));
+            Assert.Equal(new[] { "FirstPluginProvider", "SecondPluginProvider" }, providers.Select(p => p.GetType().Name).OrderBy(name => name));
+        }
+
         [Theory]
         [InlineData("empty")]
         [InlineData("not an assembly")]
@@ -100,5 +159,21 @@ namespace Brimeto.Empower.Hub.Tests
             Assert.Null(assemblies);
             Assert.Null(providers);
         }
+    }
+
+    /// <summary>
+    /// Providers of this assembly, for the tests that load it as a plug-in: an abstract base and
+    /// two providers in one assembly.
+    /// </summary>
+    public abstract class PluginProviderBase : SampleModuleProvider
+    {
+    }
+
+    public class FirstPluginProvider : PluginProviderBase
+    {
+    }
+
+    public class SecondPluginProvider : PluginProviderBase
+    {
     }
 }

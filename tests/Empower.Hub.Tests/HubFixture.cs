@@ -4,6 +4,7 @@ using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Threading;
 using Brimeto.Empower.Hub.Database;
 using ModuleManager;
@@ -81,15 +82,15 @@ namespace Brimeto.Empower.Hub.Tests
         }
 
         /// <summary>
-        /// Packs the built sample provider with the SDK into a .scp and moves it, whole, into the
-        /// content providers folder.
+        /// Packs the built sample provider with the SDK, and any other given built DLLs, into a .scp
+        /// and moves it, whole, into the content providers folder.
         /// </summary>
-        public void PutSamplePackage()
+        public void PutSamplePackage(params string[] moreDlls)
         {
             var packed = Path.Combine(NewFolder(), PackageName);
             using (var zip = ZipFile.Open(packed, ZipArchiveMode.Create))
             {
-                foreach (var dll in new[] { "SampleContentProvider.dll", "Empower.Hub.SDK.dll" })
+                foreach (var dll in new[] { "SampleContentProvider.dll", "Empower.Hub.SDK.dll" }.Concat(moreDlls))
                 {
                     zip.CreateEntryFromFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dll), dll);
                 }

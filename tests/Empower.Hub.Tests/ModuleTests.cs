@@ -138,7 +138,8 @@ namespace Brimeto.Empower.Hub.Tests
         [InlineData(BayState.Error, true)]
         [InlineData(BayState.Flight, true)]
         [InlineData(BayState.OffForShutdown, true)]
-        [InlineData(BayState.OffError, false)]
+        [InlineData(BayState.OffError, true)]
+        [InlineData(BayState.Busy, false)]
         public void Coordinator_ReleasesTheModelOnRemovalStatesOnly(BayState state, bool released)
         {
             var broker = ModuleModelBroker.Instance;
@@ -156,7 +157,7 @@ namespace Brimeto.Empower.Hub.Tests
             else
             {
                 Assert.Same(model, broker.GetModelForBay(1));
-                Assert.Equal(ModuleState.OffError, model.ModuleState);
+                Assert.Equal(ModuleState.Busy, model.ModuleState);
             }
         }
 
