@@ -330,8 +330,8 @@ namespace Brimeto.Empower.Hub
         #region classes
         /// <summary>
         /// Command that always reports it can execute. Execute runs the given action, or does
-        /// nothing when the action is null. Adding a CanExecuteChanged handler throws
-        /// NotSupportedException, and removing one does nothing.
+        /// nothing when the action is null. CanExecuteChanged never fires, so adding or
+        /// removing a handler does nothing.
         /// </summary>
         protected class MenuClickCommand : ICommand
         {
@@ -361,7 +361,7 @@ namespace Brimeto.Empower.Hub
             /// </summary>
             public event EventHandler CanExecuteChanged
             {
-                add { throw new NotSupportedException(); }
+                add { }
                 remove { }
             }
 
@@ -379,8 +379,7 @@ namespace Brimeto.Empower.Hub
         }
 
         /// <summary>
-        /// Same contract as MenuClickCommand, including the exception on adding a CanExecuteChanged
-        /// handler.
+        /// Same contract as MenuClickCommand.
         /// </summary>
         protected class CloseWindowCommand : ICommand
         {
@@ -410,7 +409,7 @@ namespace Brimeto.Empower.Hub
             /// </summary>
             public event EventHandler CanExecuteChanged
             {
-                add { throw new NotSupportedException(); }
+                add { }
                 remove { }
             }
 

@@ -532,9 +532,8 @@ namespace Brimeto.Empower.Hub
         }
 
         /// <summary>
-        /// Mode changes re-raise only the mode flags; visibility and columns also depend on the
-        /// mode but are refreshed only on resize, on a model change while editing, or after an edit
-        /// here.
+        /// Mode changes re-raise only the mode flags here; visibility and columns also depend on
+        /// the mode, and the parent calls Refresh after each mode change and each new model.
         /// </summary>
         private void OnParentControlPropertyChanged(Object sender, PropertyChangedEventArgs e)
         {

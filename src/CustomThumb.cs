@@ -106,6 +106,7 @@ namespace Brimeto.Empower.Hub
             if (scrollViewer != null)
             {
                 _touchDown = true;
+                CaptureTouch(e.TouchDevice);
                 Point position = e.GetTouchPoint(scrollViewer).Position;
                 m_originalOffset = scrollViewer.VerticalOffset;
                 m_originalDistance = position.Y;
@@ -115,7 +116,11 @@ namespace Brimeto.Empower.Hub
         protected override void OnTouchUp(TouchEventArgs e)
         {
             base.OnTouchUp(e);
-            _touchDown = false;
+            ReleaseTouchCapture(e.TouchDevice);
+            if (e.TouchDevice.Id == m_touchID)
+            {
+                _touchDown = false;
+            }
         }
 
         protected override void OnTouchMove(TouchEventArgs e)
@@ -125,7 +130,7 @@ namespace Brimeto.Empower.Hub
             e.Handled = true;
             ScrollViewer scrollViewer = GetScrollViewer();
             
-            if (scrollViewer != null && _touchDown)
+            if (scrollViewer != null && _touchDown && e.TouchDevice.Id == m_touchID)
             {
                 Point position = e.GetTouchPoint(scrollViewer).Position;
                 scrollViewer.ScrollToVerticalOffset(m_originalOffset + ((position.Y - m_originalDistance) * scrollViewer.ExtentHeight / scrollViewer.ActualHeight));
@@ -145,6 +150,7 @@ namespace Brimeto.Empower.Hub
             if (scrollViewer != null)
             {
                 _stylusDown = true;
+                CaptureStylus();
                 Point position = e.GetPosition(scrollViewer);
                 m_originalOffset = scrollViewer.VerticalOffset;
                 m_originalDistance = position.Y;
@@ -155,6 +161,7 @@ namespace Brimeto.Empower.Hub
         protected override void OnStylusUp(StylusEventArgs e)
         {
             base.OnStylusUp(e);
+            ReleaseStylusCapture();
             _stylusDown = false;
         }
 

@@ -133,14 +133,16 @@ namespace Brimeto.Empower.Hub
                     {
                         UpdateMainContentControl(NoHardwareControl);
                         // The views that aren't shown are dropped so the next state builds them
-                        // fresh. The module control is dropped without Dispose, so its
-                        // subscriptions are not removed here.
+                        // fresh. The module control is disposed first, which removes its
+                        // subscriptions.
+                        ModuleControl?.Dispose();
                         ModuleControl = null;
                         FlightModeControl = null;
                     }
                     else if (newState == ModuleState.Flight)
                     {
                         UpdateMainContentControl(FlightModeControl);
+                        ModuleControl?.Dispose();
                         ModuleControl = null;
                         NoHardwareControl = null;
                     }

@@ -238,12 +238,13 @@ namespace Brimeto.Empower.Hub
         {
             if (ModuleModel != null)
             {
-                // The lambda reads ModuleModel when it runs, not when it is queued, so it acts on
-                // whatever model is set at that moment. Results come back only through the model's
-                // PropertyChanged events.
+                // The model is taken when the work is queued, so the work acts on the clicked
+                // module even if the model is changed or cleared before it runs. Results come back
+                // only through the model's PropertyChanged events.
+                var model = ModuleModel;
                 ThreadPool.QueueUserWorkItem((o =>
                 {
-                    ModuleModel.CheckForFirmwareUpdates();
+                    model.CheckForFirmwareUpdates();
                 }));
             }
         }
@@ -252,9 +253,10 @@ namespace Brimeto.Empower.Hub
         {
             if (ModuleModel != null)
             {
+                var model = ModuleModel;
                 ThreadPool.QueueUserWorkItem((o =>
                 {
-                    ModuleModel.StartFirmwareDownload();
+                    model.StartFirmwareDownload();
                 }));
             }
         }
@@ -263,9 +265,10 @@ namespace Brimeto.Empower.Hub
         {
             if (ModuleModel != null)
             {
+                var model = ModuleModel;
                 ThreadPool.QueueUserWorkItem((o =>
                 {
-                    ModuleModel.StartFirmwareInstall();
+                    model.StartFirmwareInstall();
                 }));
             }
         }
@@ -428,6 +431,8 @@ namespace Brimeto.Empower.Hub
             OnPropertyChanged(nameof(SerialNumber));
             OnPropertyChanged(nameof(FirmwareVersion));
             OnPropertyChanged(nameof(FirmwareProgress));
+            OnPropertyChanged(nameof(FirmwareProgressDescription));
+            OnPropertyChanged(nameof(ModuleState));
         }
 
         private void UpdateControlVisibility()
@@ -436,15 +441,19 @@ namespace Brimeto.Empower.Hub
             OnPropertyChanged(nameof(DisplayProgressDescription));
             OnPropertyChanged(nameof(DisplayFirmware));
             OnPropertyChanged(nameof(DisplayFirmwareCancel));
+            OnPropertyChanged(nameof(FirmwareButtonDisplayString));
+            OnPropertyChanged(nameof(FirmwareButtonTextColor));
+            OnPropertyChanged(nameof(ShowIndeterminateProgress));
         }
 
         private void CancelFirmwareUpdate()
         {
             if (ModuleModel != null)
             {
+                var model = ModuleModel;
                 ThreadPool.QueueUserWorkItem((o =>
                 {
-                    ModuleModel.StopFirmwareUpdate();
+                    model.StopFirmwareUpdate();
                 }));
             }
         }

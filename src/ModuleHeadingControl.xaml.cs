@@ -115,7 +115,7 @@ namespace Brimeto.Empower.Hub
             {
                 var startInfo = new ProcessStartInfo("C:\\Program Files\\Common Files\\Microsoft Shared\\ink\\TabTip.exe");
                 startInfo.WindowStyle = ProcessWindowStyle.Maximized;
-                new Process { StartInfo = startInfo }.Start();
+                Process.Start(startInfo)?.Dispose();
             }
             catch (Exception)
             {

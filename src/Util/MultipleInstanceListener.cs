@@ -53,8 +53,10 @@ namespace Brimeto.Empower.Hub.Util
 			{
 				// Opens the same named event as the running instance; setting it wakes that
 				// instance's listener thread.
-				var namedEvent = new NamedEvent(_activationKey, false);
-				namedEvent.Set();
+				using (var namedEvent = new NamedEvent(_activationKey, false))
+				{
+					namedEvent.Set();
+				}
 			}
 			catch (Exception E)
 			{

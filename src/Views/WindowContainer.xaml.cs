@@ -309,6 +309,8 @@ namespace Brimeto.Empower.Hub
         protected void OnExit()
         {
             ((App)Application.Current).DeviceOrientationChanged -= OnDeviceOrientationChanged;
+            ((App)Application.Current).DeviceDisplaySettingsChanged -= OnDeviceDisplaySettingsChanged;
+            ModuleModelBroker.Instance.ModuleModelChanged -= OnModuleModelChanged;
             // The field is cleared before Shutdown is called, so a second OnExit, from Shutdown
             // followed by OnClosing, does nothing with the icon.
             var trayIcon = _trayIcon;
