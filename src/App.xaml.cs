@@ -144,13 +144,13 @@ namespace Brimeto.Empower.Hub
 
             // Looks for the missing assembly as <name>.dll in an "Assemblies" folder beside the
             // assembly that requested it.
-            String folderPath = Path.Combine(Path.Combine(Path.GetDirectoryName(args.RequestingAssembly.Location), "Assemblies"), new AssemblyName(args.Name).Name + ".dll");
-            if (!File.Exists(folderPath))
+            String assemblyPath = Path.Combine(Path.Combine(Path.GetDirectoryName(args.RequestingAssembly.Location), "Assemblies"), new AssemblyName(args.Name).Name + ".dll");
+            if (!File.Exists(assemblyPath))
             {
                 return null;
             }
 
-            return Assembly.LoadFrom(folderPath);
+            return Assembly.LoadFrom(assemblyPath);
         }
 
         public void SystemNotificationCallback(int bayNumber)
@@ -296,11 +296,11 @@ namespace Brimeto.Empower.Hub
            int angleInt = (int) angle;
 
            // ScreenOrientation has four names, so the shift wraps modulo 4.
-           int ourOrientationEnumSize = Enum.GetNames(typeof (System.Windows.Forms.ScreenOrientation)).Length;
+           int screenOrientationCount = Enum.GetNames(typeof (System.Windows.Forms.ScreenOrientation)).Length;
 
            if (!_isAngle0Landscape)
            {
-              angleInt = (angleInt + 1) % ourOrientationEnumSize;
+              angleInt = (angleInt + 1) % screenOrientationCount;
            }
 
            return (Orientations)angleInt;

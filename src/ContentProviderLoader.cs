@@ -43,25 +43,25 @@ namespace Brimeto.Empower.Hub
 
             var tempContentProviderAssemblies = new List<Assembly>();
             Assembly tempContentProviderAssembly = null;
-            List<IEmpowerContentProvider> templContentProviders = null;
+            List<IEmpowerContentProvider> tempContentProviders = null;
 
             var tempContentProvidersDiscovered = new List<IEmpowerContentProvider>();
 
             // Only top-level DLLs are scanned; assemblies in subfolders of the directory are not
             // considered.
             var contentProvidersFiles = Directory.EnumerateFiles(directoryPath, "*.dll");
-            foreach (string fullOath in contentProvidersFiles)
+            foreach (string fullPath in contentProvidersFiles)
             {
-                if (Load(fullOath, out tempContentProviderAssembly, out templContentProviders))
+                if (Load(fullPath, out tempContentProviderAssembly, out tempContentProviders))
                 {
                     tempContentProviderAssemblies.Add(tempContentProviderAssembly);
-                    tempContentProvidersDiscovered.AddRange(templContentProviders);
+                    tempContentProvidersDiscovered.AddRange(tempContentProviders);
                 }
 
                 // Reset so a failed Load on the next file cannot leave values from the previous
                 // file in place.
                 tempContentProviderAssembly = null;
-                templContentProviders = null;
+                tempContentProviders = null;
             }
 
             // An empty result is reported as failure and both out values stay null, so callers

@@ -551,18 +551,17 @@ namespace Brimeto.Empower.Hub.Database
         }
 
         /// <summary>
-        /// Get the content provider id for a given package name
+        /// Create the content provider record
         /// </summary>
         /// <param name="apkName"></param>
         /// <param name="providerClassName"></param>
         /// <param name="assemblyPath"></param>
         /// <returns>key of the content provider</returns>
-        private long GetOrCreateContentProvider(string apkName, string providerClassName, string assemblyPath)
+        private long CreateContentProviderRecord(string apkName, string providerClassName, string assemblyPath)
         {
             long Id = -1;
 
-            // This method always inserts and never looks up an existing row. It returns the new
-            // row id, or -1 if nothing was inserted.
+            // Returns the new row id, or -1 if nothing was inserted.
             string sql = @"INSERT INTO content_provider (content_provider_apk_name, content_provider_class_name, content_provider_assembly_path) VALUES (@apkName, @providerClassName, @assemblyPath);";
 
             using (SQLiteCommand cmd = new SQLiteCommand(BuildSqlCommand(sql), _dbConnection))
@@ -601,7 +600,7 @@ namespace Brimeto.Empower.Hub.Database
                     int ret = cmd.ExecuteNonQuery();
 
                     // The new Id is read from the connection right after the insert, as in
-                    // GetOrCreateContentProvider. Any error is logged and -1 is returned.
+                    // CreateContentProviderRecord. Any error is logged and -1 is returned.
                     if (ret > 0)
                         Id = _dbConnection.LastInsertRowId;
                 }
@@ -759,7 +758,7 @@ namespace Brimeto.Empower.Hub.Database
             long contentProviderId = -1;
             try
             {
-                contentProviderId = GetOrCreateContentProvider(details.ApkName, details.ContentProviderClassName, details.AssemblyPath);
+                contentProviderId = CreateContentProviderRecord(details.ApkName, details.ContentProviderClassName, details.AssemblyPath);
 
                 if (contentProviderId == -1)
                 {
