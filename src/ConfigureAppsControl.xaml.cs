@@ -635,8 +635,7 @@ namespace Brimeto.Empower.Hub
                         _log.Info($"[AppOneButtonClick] Definition is not null, proceeding...");
                         // A false result means the target could not be started, so the user is
                         // shown the not-found alert and the path is logged for support.
-                        bool result = AppOne.Launch();
-                        if (!result)
+                        if (!AppOne.Launch())
                         {
                             _log.Info($"[AppOneButtonClick] Failed to launch app.");
                             ShowApplicationNotFound(AppOne.AppName);

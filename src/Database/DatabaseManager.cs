@@ -43,8 +43,7 @@ namespace Brimeto.Empower.Hub.Database
 
             // ExpandEnvironmentVariables throws ArgumentNullException if the databaseLocation
             // setting is absent.
-            string databaseLocation = Environment.ExpandEnvironmentVariables(ConfigurationManager.AppSettings["databaseLocation"]);
-            string databaseFolder = databaseLocation;
+            string databaseFolder = Environment.ExpandEnvironmentVariables(ConfigurationManager.AppSettings["databaseLocation"]);
 
             // Ensure the folder exists
             if (!Directory.Exists(databaseFolder))

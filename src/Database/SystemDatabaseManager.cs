@@ -1077,7 +1077,6 @@ namespace Brimeto.Empower.Hub.Database
             _log.Info("Disposing System Database Manager");
             // Only the reference is cleared; the connection is neither closed nor disposed here,
             // because it belongs to the caller.
-            var conn = _dbConnection;
             _dbConnection = null;
             _log.Info("System Database Manager Disposed");
         }

@@ -568,7 +568,7 @@ namespace Brimeto.Empower.Hub
             var hwnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
             var val = GetWindowLong(hwnd, GWL_STYLE);
             // Clearing WS_MAXIMIZEBOX in the window style hides the caption's maximize button.
-            SetWindowLong(hwnd, GWL_STYLE, (int)(val & ~WS_MAXIMIZEBOX));
+            SetWindowLong(hwnd, GWL_STYLE, val & ~WS_MAXIMIZEBOX);
         }
 
         private void SetWindowIcon()
