@@ -9,7 +9,6 @@ using UIFramework.WinDesk.Windows;
 using Brimeto.Empower.Hub.DataObjects;
 using Brimeto.Empower.Hub.SDK;
 using Brimeto.Empower.Hub.Util;
-using FirmwareStatus = Brimeto.Empower.Hub.Util.FirmwareUpdateState;
 
 namespace Brimeto.Empower.Hub
 {
@@ -56,8 +55,8 @@ namespace Brimeto.Empower.Hub
                 // FindResource throws if a brush key is not found.
                 if (moduleState == ModuleState.Enabled || moduleState == ModuleState.Idle)
                 {
-                    if (FirmwareUpdateState == FirmwareStatus.DownloadAvailable ||
-                        FirmwareUpdateState == FirmwareStatus.ReadyToInstall)
+                    if (FirmwareUpdateState == FirmwareUpdateState.DownloadAvailable ||
+                        FirmwareUpdateState == FirmwareUpdateState.ReadyToInstall)
                     {
                         return (SolidColorBrush)FindResource("Text_Light_Brush");
                     }
